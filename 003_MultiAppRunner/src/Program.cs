@@ -1,0 +1,31 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+namespace MultiAppRunner {
+    static class Program {
+        [STAThread]
+        static void Main(params string[] args) {
+            Trace.WriteLine(args == null ? null : (int?)args.Length);
+            var exts = new[] { ".exe", ".bat", ".cmd" };
+            for (var i = 0; i < args.Length; i++) {
+                Trace.WriteLine(args[i]);
+                var path = args[i];
+                if (string.IsNullOrEmpty(path) || !File.Exists(path) || !exts.Contains(Path.GetExtension(path))) {
+                    continue;
+                }
+                try {
+                    if (args.Length > i + 1 && (args[i + 1].StartsWith("-") || args[i + 1].StartsWith(@"UWH5Y"))) {
+                        Process.Start(path, args[i + 1]).WaitForExit(1500); /*waits at most 1500msec*/
+                        i++;
+                    } else {
+                        Process.Start(path).WaitForExit(1500); /*waits at most 1500msec*/
+                    }
+                } catch (Exception ex) {
+                    Trace.WriteLine(ex);
+                }// catch
+            }// for
+        }// Main
+    }// class
+}// namespace

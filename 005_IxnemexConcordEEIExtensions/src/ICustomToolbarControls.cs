@@ -1,0 +1,9 @@
+using System.Windows.Controls;
+
+namespace Ixnemex.Concord.EE.IExtensions
+{
+    public interface ICustomToolbarControls
+    {
+        Panel Container { get; }
+    }
+}

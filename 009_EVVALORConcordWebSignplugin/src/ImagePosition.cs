@@ -1,0 +1,10 @@
+namespace EVVALOR.Concord.WebSign.plugin
+{
+    public class ImagePosition : ElementPosition
+    {
+        public ImagePosition()
+        {
+            this.ObjectKind = "Image";
+        }
+    }
+}
