@@ -9,6 +9,9 @@ namespace Enterprise.Tests
     {
         public static string BaseDir => AppDomain.CurrentDomain.BaseDirectory;
 
+        public static string RepoFile(string relativePath) =>
+            Path.GetFullPath(Path.Combine(BaseDir, "..", "..", "..", "..", "..", relativePath));
+
         public static string NewFolder()
         {
             var dir = Path.Combine(Path.GetTempPath(), "enterprise-tests", Guid.NewGuid().ToString("N"));

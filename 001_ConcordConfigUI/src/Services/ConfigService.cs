@@ -138,7 +138,7 @@ namespace ConcordConfigUI.Services
             }
 
             // --- DipParserPlugin.Properties.Settings ---
-            var dipSection = appSettings?.Element("WN.Concord.DipParserPlugin.Properties.Settings");
+            var dipSection = appSettings?.Element("EVVALOR.Concord.DipParserPlugin.Properties.Settings");
             if (dipSection != null)
             {
                 cfg.DipDefaultSigSize  = GetString(dipSection, "DefaultSigSize",  "174, 76");
@@ -156,7 +156,7 @@ namespace ConcordConfigUI.Services
             }
 
             // --- Bouncy Castle crypto settings ---
-            var bouncySection = appSettings?.Element("WN.Gemini.Common.CertTools.Bouncy.Properties.Settings");
+            var bouncySection = appSettings?.Element("EVVALOR.Gemini.Common.CertTools.Bouncy.Properties.Settings");
             if (bouncySection != null)
             {
                 cfg.SigAlgorithm   = GetString(bouncySection, "SigAlgorithm", "SHA512WITHRSA");
@@ -176,7 +176,7 @@ namespace ConcordConfigUI.Services
             }
 
             // --- WebSign plugin ---
-            var webSignSection = appSettings?.Element("WN.Concord.WebSign.plugin.Properties.Settings");
+            var webSignSection = appSettings?.Element("EVVALOR.Concord.WebSign.plugin.Properties.Settings");
             if (webSignSection != null)
             {
                 cfg.WebSignDomain                 = GetString(webSignSection, "WebSignDomain", "https://www.esign-portal.example/");
@@ -341,7 +341,7 @@ namespace ConcordConfigUI.Services
                 SetString(iTextSection, "TextFontPath",     cfg.TextFontPath);
             }
 
-            var dipSection = appSettings?.Element("WN.Concord.DipParserPlugin.Properties.Settings");
+            var dipSection = appSettings?.Element("EVVALOR.Concord.DipParserPlugin.Properties.Settings");
             if (dipSection != null)
             {
                 SetString(dipSection, "DefaultSigSize",  cfg.DipDefaultSigSize);
@@ -355,7 +355,7 @@ namespace ConcordConfigUI.Services
             if (sigAdapterSection2 != null)
                 SetString(sigAdapterSection2, "PadActiveAreaRatio", cfg.PadActiveAreaRatio.ToString("G4", System.Globalization.CultureInfo.InvariantCulture));
 
-            var bouncySection2 = appSettings?.Element("WN.Gemini.Common.CertTools.Bouncy.Properties.Settings");
+            var bouncySection2 = appSettings?.Element("EVVALOR.Gemini.Common.CertTools.Bouncy.Properties.Settings");
             if (bouncySection2 != null)
             {
                 SetString(bouncySection2, "SigAlgorithm",   cfg.SigAlgorithm);
@@ -373,7 +373,7 @@ namespace ConcordConfigUI.Services
                 SetString(autoSaveSection, "AutoSavePromptMessage",           cfg.AutoSavePromptMessage);
             }
 
-            var webSignSection = appSettings?.Element("WN.Concord.WebSign.plugin.Properties.Settings");
+            var webSignSection = appSettings?.Element("EVVALOR.Concord.WebSign.plugin.Properties.Settings");
             if (webSignSection != null)
             {
                 SetString(webSignSection, "WebSignDomain",                 cfg.WebSignDomain);
