@@ -12,16 +12,6 @@ using PDPage = org.apache.pdfbox.pdmodel.PDPage;
 
 namespace EVVALOR.Concord.DipParserPlugin
 {
-    internal struct ParseResult
-    {
-        public string Content { get; set; }
-        public ushort pageNum { get; set; }
-        public float X { get; set; }
-        public float Y { get; set; }
-        public float PageH { get; set; }
-        public float PageW { get; set; }
-    }
-
     interface IPDFExtractor
     {
         IEnumerable<ParseResult> Parse(PDDocument document);
