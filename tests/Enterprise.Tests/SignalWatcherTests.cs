@@ -93,10 +93,11 @@ namespace Enterprise.Tests
 
             using (new WatcherContext())
             {
-                Print("contract");
+                var signal = Print("contract");
 
                 var expected = Path.Combine(output, "contract-" + Environment.UserName + ".pdf");
                 Assert.Equal(new[] { "[" + expected + "]" }, TestFiles.StandInLog(concord, 1));
+                WaitUntilGone(signal);
             }
         }
     }
