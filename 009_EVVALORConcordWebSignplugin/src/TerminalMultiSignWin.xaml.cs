@@ -12,6 +12,7 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using Ixnemex.Concord.EE.IExtensions;
+using EVVALOR.Concord.WebSign.plugin.Enums;
 
 namespace EVVALOR.Concord.WebSign.plugin
 {

@@ -396,7 +396,7 @@ namespace EVVALOR.Concord.WebSign.plugin
 
             if (elementsInfo == null) yield break;
 
-            foreach (ElementInfo ei in elementsInfo.Where((ElementInfo el) => el.ElementType == ElementInfo.ElenentInfoType.ImageField && !el.Filled))
+            foreach (ElementInfo ei in elementsInfo.Where((ElementInfo el) => el.ElementType == ElementInfo.ElenentInfoType.Image && !el.Filled))
             {
                 var pos = new ImagePosition() { PageNumber = ei.PageNumber };
                 pos.X = (float)Math.Round(ei.Position.X, 3);

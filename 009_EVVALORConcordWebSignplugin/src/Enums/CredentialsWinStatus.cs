@@ -1,0 +1,8 @@
+namespace EVVALOR.Concord.WebSign.plugin.Enums
+{
+    public enum CredentialsWinStatus
+    {
+        Cancel,
+        Ok
+    }
+}
