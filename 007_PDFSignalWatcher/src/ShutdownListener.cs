@@ -11,7 +11,7 @@ namespace PDFSignalWatcher
         {
             _context = context;
 
-            CreateHandle(new CreateParams());
+            CreateHandle(new CreateParams { Caption = string.Empty });
         }
 
         protected override void WndProc(ref Message m)

@@ -60,8 +60,10 @@ namespace Enterprise.Tests
             Directory.CreateDirectory(signals);
             var stale = Signal("stale");
 
-            using (new WatcherContext())
+            using (var context = new WatcherContext())
             {
+                // Started as Main starts it; not disposed, since Mono's X11 driver can't destroy a plain NativeWindow.
+                new ShutdownListener(context);
                 Assert.False(File.Exists(stale));
 
                 var signal = Print("Invoice 17");
