@@ -1,11 +1,9 @@
 // Stand-in for PDFBox 1.8 as built for .NET by IKVM (not served by any registry here): only the members
-// that the DIP parser plug-in calls, handing the PDF work on to PdfPig.
+// that the DIP parser plug-in calls, handing the reading on to PdfPig and the saving on to PDFsharp.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UglyToad.PdfPig;
-using UglyToad.PdfPig.Tokens;
-using UglyToad.PdfPig.Writer;
 using Page = UglyToad.PdfPig.Content.Page;
 
 namespace java.io
@@ -101,11 +99,13 @@ namespace org.apache.pdfbox.pdmodel
 
     public class PDDocument
     {
+        private readonly byte[] content;
         private readonly PdfDocument document;
         private readonly PDDocumentInformation information = new PDDocumentInformation();
 
         private PDDocument(byte[] content)
         {
+            this.content = content;
             try
             {
                 document = PdfDocument.Open(content);
@@ -135,29 +135,16 @@ namespace org.apache.pdfbox.pdmodel
 
         public PDDocumentInformation getDocumentInformation() => information;
 
-        /// <summary>Writes the document, its information dictionary with the custom values set, to a file.</summary>
+        /// <summary>Writes the document as it was loaded, with the custom values set added to its information dictionary.</summary>
         public void save(string fileName)
         {
-            using (var builder = new PdfDocumentBuilder())
+            using (var pdf = PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(content), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify))
             {
-                for (int i = 1; i <= document.NumberOfPages; i++)
-                {
-                    builder.AddPage(document, i);
-                }
-
-                foreach (var entry in document.Information.DocumentInformationDictionary.Data)
-                {
-                    if (entry.Value is StringToken text)
-                    {
-                        builder.DocumentInformation.CustomMetadata[entry.Key] = text.Data;
-                    }
-                }
                 foreach (var entry in information.CustomValues)
                 {
-                    builder.DocumentInformation.CustomMetadata[entry.Key] = entry.Value;
+                    pdf.Info.Elements.SetString("/" + entry.Key, entry.Value);
                 }
-
-                File.WriteAllBytes(fileName, builder.Build());
+                pdf.Save(fileName);
             }
         }
 
@@ -234,10 +221,10 @@ namespace org.apache.pdfbox.util
 
         public string getCharacter() => character;
 
-        /// <summary>Distance from the page's left edge.</summary>
+        /// <summary>Distance from the left edge of the page as it is displayed.</summary>
         public float getX() => x;
 
-        /// <summary>Distance of the base line from the page's top edge.</summary>
+        /// <summary>Distance of the base line from the top edge of the page as it is displayed.</summary>
         public float getY() => y;
     }
 
@@ -246,12 +233,12 @@ namespace org.apache.pdfbox.util
         /// <summary>Hands each character of the page's text, in order, to <see cref="processTextPosition"/>.</summary>
         public void processStream(PDPage page, PDResources resources, cos.COSStream stream)
         {
-            var mediaBox = stream.Page.MediaBox.Bounds;
+            // PdfPig measures the letters from the bottom left corner of the page as it is displayed (turned by /Rotate)
             foreach (var letter in stream.Page.Letters)
             {
                 processTextPosition(new TextPosition(letter.Value,
-                    (float)(letter.StartBaseLine.X - mediaBox.Left),
-                    (float)(mediaBox.Top - letter.StartBaseLine.Y)));
+                    (float)letter.StartBaseLine.X,
+                    (float)(stream.Page.Height - letter.StartBaseLine.Y)));
             }
         }
 

@@ -8,6 +8,7 @@ using System.Xml.Linq;
 using EVVALOR.Concord.DipParserPlugin;
 using Ixnemex.Concord.EE.IExtensions;
 using UglyToad.PdfPig;
+using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Tokens;
 using Xunit;
 using DipSettings = EVVALOR.Concord.DipParserPlugin.Properties.Settings;
@@ -82,8 +83,28 @@ namespace Enterprise.Tests
                 var entry = pdf.Information.DocumentInformationDictionary.Data[@"\ConcordTemplate"];
                 Assert.Equal(expected, ((StringToken)entry).Data);
                 Assert.Equal(2, pdf.NumberOfPages);
+                Assert.True(pdf.TryGetBookmarks(out var bookmarks));   // the rest of the document is kept
+                Assert.Equal("Page 1", bookmarks.Roots[0].Title);
             }
             Assert.Contains("Dana Levi", new BoxDipParser().ParsePDF(path).ToString());
+        }
+
+        [Fact]
+        public void PositionsAreTakenOnThePageAsItIsDisplayed()
+        {
+            var dir = TestFiles.NewFolder();
+            XElement Signature(string name, PdfRectangle mediaBox, int rotation, double x, double y) =>
+                new BoxDipParser().ParsePDF(TestPdf.Make(Path.Combine(dir, name), 1, mediaBox, rotation, (1, x, y, "`dip{ id=1 ty=h nm=Anne}`")))
+                    .Root.Element("Signatures").Element("Signature");
+
+            var plain = Signature("plain.pdf", new PdfRectangle(0, 0, 595, 842), 0, 100, 500);
+            Assert.Equal("266", plain.Element("Y").Value);   // 842 - 500 from the top, less the height
+            Assert.Equal(plain.ToString(), Signature("offset.pdf", new PdfRectangle(50, 100, 645, 942), 0, 150, 600).ToString());
+
+            // Turned by /Rotate 90 the page is shown 842 wide and 595 high; the text runs down from 100 below its top
+            var rotated = Signature("rotated.pdf", new PdfRectangle(0, 0, 595, 842), 90, 100, 500);
+            Assert.Equal("500", rotated.Element("X").Value);
+            Assert.Equal("27", rotated.Element("Y").Value);   // the 'd' lies 103.33 from the top, less the height
         }
 
         [Fact]
