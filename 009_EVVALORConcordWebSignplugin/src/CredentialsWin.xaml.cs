@@ -28,6 +28,7 @@ namespace EVVALOR.Concord.WebSign.plugin
             Properties.Settings.Default.CSUsername = txtUsername.Text.Trim();
             Properties.Settings.Default.CSPassEnc = pwdPassword.Password.UserEncrypt();
             Properties.Settings.Default.Save();
+            RestClientExtensions.ResetToken();
 
             CredentialsStatus = CredentialsWinStatus.Ok;
             Close();

@@ -40,6 +40,14 @@ namespace EVVALOR.Concord.WebSign.plugin
         }
 
         /// <summary>
+        /// Drops the kept token, so that the next request asks for one with the credentials saved now.
+        /// </summary>
+        public static void ResetToken()
+        {
+            token = null;
+        }
+
+        /// <summary>
         /// The server's message, else the status and the error text.
         /// </summary>
         public static string GetErrorMessage(this RestResponse response)

@@ -252,7 +252,7 @@ namespace EVVALOR.Concord.WebSign.plugin
         {
             logger.Trace($"=> '{nameof(ConvertTerminalsParamsToWebSignJson)}()'");
 
-            foreach (var sc in SignerControls)
+            foreach (var sc in SignerControls.Where(sc => sc.IncludeSigner))
             {
                 yield return new MSPassiveTerminal
                 {

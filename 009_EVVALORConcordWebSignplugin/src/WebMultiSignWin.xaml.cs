@@ -233,7 +233,7 @@ namespace EVVALOR.Concord.WebSign.plugin
                             $"api/DocFile/SendParallelNotifications/{docguid}" : $"api/DocFile/SendSequentialNotifications/{docguid}",
                             Method.Post);
 
-                        var sndrsList = SignerControls.Select((SignerControl sc) => new MSNotification()
+                        var sndrsList = SignerControls.Where(sc => sc.IncludeSigner).Select((SignerControl sc) => new MSNotification()
                         {
                             Name = sc.SignerName,
                             Email = sc.Email,

@@ -10,6 +10,7 @@ using EVVALOR.Concord.WebSign.plugin;
 using Newtonsoft.Json;
 using RestSharp;
 using Xunit;
+using WebSignRest = EVVALOR.Concord.WebSign.plugin.RestClientExtensions;
 
 namespace Enterprise.Tests
 {
@@ -52,8 +53,9 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void AuthorizedRequestsKeepTheTokenAndAskAgainAfter401()
+        public void AuthorizedRequestsKeepTheTokenAndAskAgainAfter401OrNewCredentials()
         {
+            WebSignRest.ResetToken();
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -66,7 +68,7 @@ namespace Enterprise.Tests
                 server.Start();
                 var serving = Task.Run(() =>
                 {
-                    for (int i = 0; i < 3; i++)
+                    for (int i = 0; i < 4; i++)
                     {
                         var context = server.GetContext();
                         var auth = context.Request.Headers["Authorization"];
@@ -84,12 +86,14 @@ namespace Enterprise.Tests
                 var client = new RestClient($"http://127.0.0.1:{port}/");
                 var first = client.ExecuteAuthorizedRequest(new RestRequest("api/DocFile", Method.Post), () => "token" + ++tokens);
                 var second = client.ExecuteAuthorizedRequest(new RestRequest("api/DocFile", Method.Post), () => "token" + ++tokens);
+                WebSignRest.ResetToken();   // as CredentialsWin does when it saves new credentials
+                client.ExecuteAuthorizedRequest(new RestRequest("api/DocFile", Method.Post), () => "token" + ++tokens);
                 serving.Wait(5000);
 
                 Assert.True(first.IsSuccessful);
                 Assert.True(second.IsSuccessful);
-                Assert.Equal(2, tokens);
-                Assert.Equal(new[] { "Bearer token1", "Bearer token1", "Bearer token2" }, seen);
+                Assert.Equal(3, tokens);
+                Assert.Equal(new[] { "Bearer token1", "Bearer token1", "Bearer token2", "Bearer token3" }, seen);
             }
         }
 
