@@ -15,7 +15,7 @@ namespace PDFPrinterBridge
 
         public NamedPipeManager()
         {
-            PipeName = "PIPE_SINGLEINSTANCEANDNAMEDPIPE_" + Environment.UserName;
+            PipeName = "PIPE_SINGLEINSTANCEANDNAMEDPIPE_" + Environment.UserName + "_" + System.Diagnostics.Process.GetCurrentProcess().SessionId;
         }
 
         internal void StartServerListener(Action<T> callback)
@@ -27,7 +27,7 @@ namespace PDFPrinterBridge
         private void NamedPipeServerCreateServer()
         {
             SecurityIdentifier securityIdentifierNetworkService = new SecurityIdentifier(WellKnownSidType.NetworkServiceSid, null),
-                securityIdentifierEveryone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+                securityIdentifierUser = WindowsIdentity.GetCurrent().User;
             PipeSecurity pipeSecurity = new PipeSecurity();
             PipeAccessRule pipeAccessRule = new PipeAccessRule(
                 securityIdentifierNetworkService,
@@ -35,7 +35,7 @@ namespace PDFPrinterBridge
                 AccessControlType.Deny
                 );
             pipeSecurity.AddAccessRule(pipeAccessRule);
-            pipeAccessRule = new PipeAccessRule(securityIdentifierEveryone, PipeAccessRights.ReadWrite, AccessControlType.Allow);
+            pipeAccessRule = new PipeAccessRule(securityIdentifierUser, PipeAccessRights.ReadWrite, AccessControlType.Allow);
             pipeSecurity.AddAccessRule(pipeAccessRule);
 
             SecurityIdentifier ownerSid = System.Security.Principal.WindowsIdentity.GetCurrent().Owner;
