@@ -52,6 +52,23 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void CertificateSettingsLackingAnElementAreStillSaved()
+        {
+            var path = Path.Combine(TestFiles.NewFolder(), "Concord.EE.exe.config");
+            File.WriteAllLines(path, File.ReadAllLines(TestFiles.RepoFile("stubs/ConcordEE/Concord.EE.exe.config")).Where(l => !l.Contains("<SerialNumber>")));
+
+            var service = new ConfigService();
+            service.Load(path);
+            var cfg = service.Parse();
+            cfg.CertPassword = "secret";
+            service.Save(cfg);
+
+            var saved = File.ReadAllText(path);
+            Assert.Contains("<CertPassword>secret</CertPassword>", saved);
+            Assert.DoesNotContain("<SerialNumber>", saved);
+        }
+
+        [Fact]
         public void AbsentSectionsAndSettingsGiveDefaults()
         {
             var path = Path.Combine(TestFiles.NewFolder(), "app.config");

@@ -410,10 +410,10 @@ namespace ConcordConfigUI.Services
                     var certEl = certSetting.Element("value")?.Element("CertificateSettings");
                     if (certEl != null)
                     {
-                        certEl.Element("Location").Value    = cfg.CertLocation;
-                        certEl.Element("SerialNumber").Value= cfg.CertSerialNumber ?? "";
-                        certEl.Element("CertificatePath").Value = cfg.CertificatePath ?? "";
-                        certEl.Element("CertPassword").Value= cfg.CertPassword ?? "";
+                        certEl.Element("Location")?.SetValue(cfg.CertLocation);
+                        certEl.Element("SerialNumber")?.SetValue(cfg.CertSerialNumber ?? "");
+                        certEl.Element("CertificatePath")?.SetValue(cfg.CertificatePath ?? "");
+                        certEl.Element("CertPassword")?.SetValue(cfg.CertPassword ?? "");
                     }
                 }
             }
