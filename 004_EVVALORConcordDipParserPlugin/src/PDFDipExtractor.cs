@@ -29,6 +29,8 @@ namespace EVVALOR.Concord.DipParserPlugin
         {
             logger.Trace("=> 'Parse()'");
             results.Clear();
+            dipStack.Clear();
+            _isLoaded = false;
             _pageRotation = 0;
             _pageIdx = 0;
 

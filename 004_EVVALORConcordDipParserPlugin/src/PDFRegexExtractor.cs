@@ -49,7 +49,7 @@ namespace EVVALOR.Concord.DipParserPlugin
 
                 //Get height for calcualte glyph real position
                 if (Settings.Default.YAxisFromPageBottom)
-                    pagesHeight.Add(Math.Max(page.getMediaBox().getHeight(), page.getCropBox().getHeight()));
+                    pagesHeight.Add(Math.Max(page.findMediaBox().getHeight(), page.findCropBox().getHeight()));
 
 
                 org.apache.pdfbox.pdmodel.common.PDStream contents = page.getContents();
@@ -87,8 +87,9 @@ namespace EVVALOR.Concord.DipParserPlugin
                     {
                         Content = System.Configuration.ConfigurationManager.AppSettings[string.Format("Phrase{0}", i + 1)] ?? string.Empty,
                         pageNum = (ushort)g.Page,
-                        X = (ushort)Math.Round(g.X, 0),
-                        Y = (ushort)Math.Round(g.Y, 0)
+                        X = (float)Math.Round(g.X, 0),
+                        Y = (float)Math.Round(g.Y, 0),
+                        PageH = Settings.Default.YAxisFromPageBottom ? this.pagesHeight[g.Page - 1] : 0
                     };
 
                     //If content is empty and value Phrase is in a settings file.

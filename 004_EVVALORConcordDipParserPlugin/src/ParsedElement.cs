@@ -55,7 +55,7 @@ namespace EVVALOR.Concord.DipParserPlugin
     {
         // v.2.5.0
         private static readonly Regex idRgx = new Regex(@"id=(\d+)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
-        private static readonly Regex nameRgx = new Regex(@"nm=([\w\s\.\-\(\)@]+)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private static readonly Regex nameRgx = new Regex(@"nm=([\w\s\.\-\(\)@]+?)(?=\s+\w+=|[^\w\s\.\-\(\)@]|$)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
         private static readonly Regex groupRgx = new Regex(@"gp=(\w+)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
         private static readonly Regex typeRgx = new Regex(@"ty=(h|s|p|a)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
         private static readonly Regex offsetRgx = new Regex(@"of=(\-?\d+)\:(\-?\d+)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
@@ -79,7 +79,7 @@ namespace EVVALOR.Concord.DipParserPlugin
             // type
             if (typeRgx.IsMatch(rxDip))
             {
-                switch (typeRgx.Match(rxDip).Groups[1].Value[0])
+                switch (char.ToLowerInvariant(typeRgx.Match(rxDip).Groups[1].Value[0]))
                 {
                     case 'p':
                         pe.DipType = ParsedElement.ElementType.Image;

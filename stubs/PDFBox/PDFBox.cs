@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UglyToad.PdfPig;
+using UglyToad.PdfPig.Tokens;
 using Page = UglyToad.PdfPig.Content.Page;
 
 namespace java.io
@@ -188,13 +189,14 @@ namespace org.apache.pdfbox.pdmodel
 
         public PDStream getContents() => new PDStream(page);
 
-        public PDRectangle getMediaBox() => new PDRectangle(page.MediaBox.Bounds);
+        // get*Box: the page's own entry, null where it is inherited or absent; find*Box: the box in force
+        public PDRectangle getMediaBox() => page.Dictionary.ContainsKey(NameToken.MediaBox) ? findMediaBox() : null;
 
-        public PDRectangle findMediaBox() => getMediaBox();
+        public PDRectangle findMediaBox() => new PDRectangle(page.MediaBox.Bounds);
 
-        public PDRectangle getCropBox() => new PDRectangle(page.CropBox.Bounds);
+        public PDRectangle getCropBox() => page.Dictionary.ContainsKey(NameToken.CropBox) ? findCropBox() : null;
 
-        public PDRectangle findCropBox() => getCropBox();
+        public PDRectangle findCropBox() => new PDRectangle(page.CropBox.Bounds);
 
         public int findRotation() => page.Rotation.Value;
 

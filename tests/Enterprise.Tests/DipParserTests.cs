@@ -127,6 +127,11 @@ namespace Enterprise.Tests
                 Assert.Equal("566", signature.Element("Y").Value);
                 Assert.NotNull(signature.Element("FTopY"));
 
+                // the page has no /CropBox of its own: the boxes in force give the height
+                DipSettings.Default["YAxisFromPageBottom"] = true;
+                signature = new BoxDipParser().ParsePDF(path).Root.Element("Signatures").Element("Signature");
+                Assert.Equal("642", signature.Element("Y").Value);
+
                 DipSettings.Default["ParserMode"] = "OCR";
                 Assert.Throws<ConfigurationErrorsException>(() => new BoxDipParser());
             }
@@ -159,8 +164,9 @@ namespace Enterprise.Tests
             Assert.Equal(400 - 76, signature.Y);
             Assert.False(signature.IsMandatory || signature.IsDigitalSignatureOnly);
 
-            var image = new ParseResult { Content = "`dip{ ty=p}`", X = 10, Y = 400 }.ToParsedElement();
+            var image = new ParseResult { Content = "`dip{ ty=P nm=B7 V9CG6FG gp=Client}`", X = 10, Y = 400 }.ToParsedElement();
             Assert.Equal(ParsedElement.ElementType.Image, image.DipType);
+            Assert.Equal("B7 V9CG6FG", image.Signer);
             Assert.Equal(240, image.Width);
             Assert.Equal(180, image.Height);
         }
