@@ -18,6 +18,7 @@ namespace EVVALOR.Concord.WebSign.plugin
 
         private string wfDirectory;
         private IList<SignerControl> originalsigners;
+        private bool? originalParallel;
         private Regex rgxWfName = new Regex(@"wf_(.*)\.xml", RegexOptions.Compiled);
 
         public LoadWorkflowWin(Window owner, string wfDirectory)
@@ -27,6 +28,7 @@ namespace EVVALOR.Concord.WebSign.plugin
 
             this.wfDirectory = wfDirectory;
             this.originalsigners = ((owner as WebMultiSignWin).signersStack.Children).OfType<SignerControl>().ToList();
+            this.originalParallel = (owner as WebMultiSignWin).rdoParallel.IsChecked;
 
             string currentwfName = string.Join("-", this.originalsigners.Select(sc => sc.InitialSignerName));
             logger.Debug("Current [signers list] profile: {0}", currentwfName);
@@ -72,6 +74,8 @@ namespace EVVALOR.Concord.WebSign.plugin
                 {
                     owner.signersStack.Children.Add(sc);
                 }
+                owner.rdoParallel.IsChecked = this.originalParallel;
+                owner.rdoSequential.IsChecked = !this.originalParallel;
             }
 
             this.Close();
@@ -104,7 +108,7 @@ namespace EVVALOR.Concord.WebSign.plugin
 
 
             owner.signersStack.Children.Clear();
-            var initialnames = wf.ProfileName.Split(new char[] { '-' });
+            var initialnames = this.originalsigners.Select(sc => sc.InitialSignerName).ToArray(); // the profile name matched them joined by '-'
             logger.Trace(string.Join(", ", initialnames));
             for (int i = 0; i < wf.Signers.Length; i++)
             {

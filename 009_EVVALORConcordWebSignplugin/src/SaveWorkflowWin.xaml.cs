@@ -37,6 +37,11 @@ namespace EVVALOR.Concord.WebSign.plugin
             logger.Trace("=> 'OkButton_Click()'");
 
             string wfName = this.txtWFName.Text.Trim();
+            if (wfName.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
+            {
+                MessageBox.Show(this, "'" + wfName + "' can't be a file name, please choose another name", "Workflow Name", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                return;
+            }
             string filename = System.IO.Path.Combine(this.wfDirectory, "wf_" + wfName + ".xml");
 
             if (File.Exists(filename))
@@ -82,7 +87,7 @@ namespace EVVALOR.Concord.WebSign.plugin
 
         private void TextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            this.btnOk.IsEnabled = (sender as TextBox).Text != string.Empty;
+            this.btnOk.IsEnabled = (sender as TextBox).Text.Trim() != string.Empty;
         }
     }
 }

@@ -47,7 +47,7 @@ namespace EVVALOR.Concord.WebSign.plugin
             }
 
             return wdPath;
-        });
+        }, System.Threading.LazyThreadSafetyMode.PublicationOnly);
 
         public TerminalMultiSignWin(string pdfFilePath, IList<Ixnemex.Concord.EE.IExtensions.SignatureInfo> signaturesInfo, IEnumerable<ElementInfo> elementsInfo = null)
         {
@@ -107,7 +107,7 @@ namespace EVVALOR.Concord.WebSign.plugin
         {
             logger.Trace($"=> '{nameof(RequestWebSignToken)}()'");
 
-            var restClient = new RestClient(Properties.Settings.Default.WebSignDomain);
+            using var restClient = new RestClient(Properties.Settings.Default.WebSignDomain);
 
             var request = new RestRequest("token", Method.Post);
             request.AddParameter("username", Properties.Settings.Default.CSUsername);
@@ -172,7 +172,7 @@ namespace EVVALOR.Concord.WebSign.plugin
             {
                 try
                 {
-                    var restClient = new RestClient(Properties.Settings.Default.WebSignDomain);
+                    using var restClient = new RestClient(Properties.Settings.Default.WebSignDomain);
 
                     var request = new RestRequest("api/DocFile", Method.Post);
                     request.AddFile(Path.GetFileName(pdfFilePath), pdfFilePath);
@@ -331,7 +331,7 @@ namespace EVVALOR.Concord.WebSign.plugin
                         Y = (float)Math.Round(sig.Position.Y + sig.Position.Height, 3),
                         Width = (float)Math.Round(sig.Position.Width, 3),
                         Height = (float)Math.Round(sig.Position.Height, 3),
-                        Group = SignerControls.FirstOrDefault(sc => sc.InitialSignerFieldValue.Equals(sig.Signer) || sig.Signer.StartsWith(sc.InitialSignerFieldValue)).GroupNum,
+                        Group = SignerControls.OrderByDescending(sc => sc.InitialSignerFieldValue.Length).FirstOrDefault(sc => sc.InitialSignerFieldValue.Equals(sig.Signer) || sig.Signer.StartsWith(sc.InitialSignerFieldValue)).GroupNum,
                     };
                 }
                 else
@@ -343,7 +343,7 @@ namespace EVVALOR.Concord.WebSign.plugin
                         Y = (float)Math.Round(sig.Position.Y + sig.Position.Height, 3),
                         Width = (float)Math.Round(sig.Position.Width, 3),
                         Height = (float)Math.Round(sig.Position.Height, 3),
-                        Group = SignerControls.FirstOrDefault(sc => sc.InitialSignerFieldValue.Equals(sig.Signer) || sig.Signer.StartsWith(sc.InitialSignerFieldValue)).GroupNum,
+                        Group = SignerControls.OrderByDescending(sc => sc.InitialSignerFieldValue.Length).FirstOrDefault(sc => sc.InitialSignerFieldValue.Equals(sig.Signer) || sig.Signer.StartsWith(sc.InitialSignerFieldValue)).GroupNum,
                     };
                 }
             }

@@ -46,7 +46,7 @@ namespace EVVALOR.Concord.WebSign.plugin
             }
 
             return fullDirPath;
-        });
+        }, System.Threading.LazyThreadSafetyMode.PublicationOnly);
 
 
         #endregion Members
@@ -115,7 +115,7 @@ namespace EVVALOR.Concord.WebSign.plugin
         private string RequestWebSignToken()
         {
             logger.Trace("=> 'RequestWebSignToken()'");
-            var client = new RestClient(Properties.Settings.Default.WebSignDomain);
+            using var client = new RestClient(Properties.Settings.Default.WebSignDomain);
             var request = new RestRequest("token", Method.Post);
             request.AddParameter("username", Properties.Settings.Default.CSUsername);
             request.AddParameter("password", Extensions.UserDecrypt(Properties.Settings.Default.CSPassEnc));
@@ -194,7 +194,7 @@ namespace EVVALOR.Concord.WebSign.plugin
             var wc = new WaitCursor();
             try
             {
-                var client = new RestClient(Properties.Settings.Default.WebSignDomain);
+                using var client = new RestClient(Properties.Settings.Default.WebSignDomain);
 
                 var request = new RestRequest("api/DocFile", Method.Post);
                 request.AddFile(Path.GetFileName(this.pdfFilePath), this.pdfFilePath);
@@ -372,7 +372,7 @@ namespace EVVALOR.Concord.WebSign.plugin
                     dsPos.Y = (float)Math.Round(sig.Position.Y + sig.Position.Height, 3);
                     dsPos.Width = (float)Math.Round(sig.Position.Width, 3);
                     dsPos.Height = (float)Math.Round(sig.Position.Height, 3);
-                    dsPos.Group = signersOrder.First(so => so.InitialSignerFieldValue == sig.Signer || sig.Signer.StartsWith(so.InitialSignerFieldValue)).Order;
+                    dsPos.Group = signersOrder.OrderByDescending(so => so.InitialSignerFieldValue.Length).First(so => so.InitialSignerFieldValue == sig.Signer || sig.Signer.StartsWith(so.InitialSignerFieldValue)).Order;
                     yield return dsPos;
                 }
                 else
@@ -382,7 +382,7 @@ namespace EVVALOR.Concord.WebSign.plugin
                     pos.Y = (float)Math.Round(sig.Position.Y + sig.Position.Height, 3);
                     pos.Width = (float)Math.Round(sig.Position.Width, 3);
                     pos.Height = (float)Math.Round(sig.Position.Height, 3);
-                    pos.Group = signersOrder.First(so => so.InitialSignerFieldValue == sig.Signer || sig.Signer.StartsWith(so.InitialSignerFieldValue)).Order;
+                    pos.Group = signersOrder.OrderByDescending(so => so.InitialSignerFieldValue.Length).First(so => so.InitialSignerFieldValue == sig.Signer || sig.Signer.StartsWith(so.InitialSignerFieldValue)).Order;
                     yield return pos;
                 }
             }
