@@ -12,15 +12,15 @@ namespace MultiAppRunner {
             for (var i = 0; i < args.Length; i++) {
                 Trace.WriteLine(args[i]);
                 var path = args[i];
-                if (string.IsNullOrEmpty(path) || !File.Exists(path) || !exts.Contains(Path.GetExtension(path))) {
+                if (string.IsNullOrEmpty(path) || !File.Exists(path) || !exts.Contains(Path.GetExtension(path), StringComparer.OrdinalIgnoreCase)) {
                     continue;
                 }
                 try {
                     if (args.Length > i + 1 && (args[i + 1].StartsWith("-") || args[i + 1].StartsWith(@"UWH5Y"))) {
-                        Process.Start(path, args[i + 1]).WaitForExit(1500); /*waits at most 1500msec*/
+                        using (var process = Process.Start(path, args[i + 1])) { process.WaitForExit(1500); } /*waits at most 1500msec*/
                         i++;
                     } else {
-                        Process.Start(path).WaitForExit(1500); /*waits at most 1500msec*/
+                        using (var process = Process.Start(path)) { process.WaitForExit(1500); } /*waits at most 1500msec*/
                     }
                 } catch (Exception ex) {
                     Trace.WriteLine(ex);
