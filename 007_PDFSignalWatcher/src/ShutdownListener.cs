@@ -23,6 +23,7 @@ namespace PDFSignalWatcher
             if (m.Msg == WM_CLOSE || m.Msg == WM_QUERYENDSESSION || m.Msg == WM_QUIT)
             {
                 _context.Shutdown();
+                m.Result = m.Msg == WM_QUERYENDSESSION ? (IntPtr)1 : IntPtr.Zero; // TRUE lets the session end
             }
             else
             {
