@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UglyToad.PdfPig;
-using UglyToad.PdfPig.Tokens;
 using Page = UglyToad.PdfPig.Content.Page;
 
 namespace java.io
@@ -189,12 +188,7 @@ namespace org.apache.pdfbox.pdmodel
 
         public PDStream getContents() => new PDStream(page);
 
-        // get*Box: the page's own entry, null where it is inherited or absent; find*Box: the box in force
-        public PDRectangle getMediaBox() => page.Dictionary.ContainsKey(NameToken.MediaBox) ? findMediaBox() : null;
-
         public PDRectangle findMediaBox() => new PDRectangle(page.MediaBox.Bounds);
-
-        public PDRectangle getCropBox() => page.Dictionary.ContainsKey(NameToken.CropBox) ? findCropBox() : null;
 
         public PDRectangle findCropBox() => new PDRectangle(page.CropBox.Bounds);
 
