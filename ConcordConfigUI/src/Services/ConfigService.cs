@@ -351,16 +351,16 @@ namespace ConcordConfigUI.Services
                 SetString(dipSection, "RegexIgnoreCase", cfg.DipRegexIgnoreCase.ToString());
             }
 
-            var sigAdapterSection2 = appSettings?.Element("WN.Concord.SigDeviceAdapter.Properties.Settings");
-            if (sigAdapterSection2 != null)
-                SetString(sigAdapterSection2, "PadActiveAreaRatio", cfg.PadActiveAreaRatio.ToString("G4", System.Globalization.CultureInfo.InvariantCulture));
+            var sigAdapterSection = appSettings?.Element("WN.Concord.SigDeviceAdapter.Properties.Settings");
+            if (sigAdapterSection != null)
+                SetString(sigAdapterSection, "PadActiveAreaRatio", cfg.PadActiveAreaRatio.ToString("G4", System.Globalization.CultureInfo.InvariantCulture));
 
-            var bouncySection2 = appSettings?.Element("EVVALOR.Gemini.Common.CertTools.Bouncy.Properties.Settings");
-            if (bouncySection2 != null)
+            var bouncySection = appSettings?.Element("EVVALOR.Gemini.Common.CertTools.Bouncy.Properties.Settings");
+            if (bouncySection != null)
             {
-                SetString(bouncySection2, "SigAlgorithm",   cfg.SigAlgorithm);
-                SetString(bouncySection2, "TotalYears",     cfg.CertTotalYears.ToString());
-                SetString(bouncySection2, "KeyStrength",    cfg.KeyStrength.ToString());
+                SetString(bouncySection, "SigAlgorithm",   cfg.SigAlgorithm);
+                SetString(bouncySection, "TotalYears",     cfg.CertTotalYears.ToString());
+                SetString(bouncySection, "KeyStrength",    cfg.KeyStrength.ToString());
             }
 
             var autoSaveSection = appSettings?.Element("Symphony.AutoSavePlugin.Properties.Settings");
@@ -383,27 +383,27 @@ namespace ConcordConfigUI.Services
                 SetString(webSignSection, "ShowVerbalConsentTooltip",      cfg.WebSignShowVerbalConsentTooltip.ToString());
             }
 
-            var nlogSection2 = _doc.Root?.Descendants().FirstOrDefault(e => e.Name.LocalName == "nlog");
-            if (nlogSection2 != null)
+            var nlogSection = _doc.Root?.Descendants().FirstOrDefault(e => e.Name.LocalName == "nlog");
+            if (nlogSection != null)
             {
-                var fileRule = nlogSection2.Descendants().FirstOrDefault(e => e.Name.LocalName == "logger" && (string)e.Attribute("writeTo") == "file");
+                var fileRule = nlogSection.Descendants().FirstOrDefault(e => e.Name.LocalName == "logger" && (string)e.Attribute("writeTo") == "file");
                 fileRule?.SetAttributeValue("minlevel", cfg.LogMinLevel);
-                var dbgLogger = nlogSection2.Descendants().FirstOrDefault(e => e.Name.LocalName == "logger" && (string)e.Attribute("writeTo") == "dbgview");
-                dbgLogger?.SetAttributeValue("minlevel", cfg.DbgViewMinLevel);
+                var dbgRule = nlogSection.Descendants().FirstOrDefault(e => e.Name.LocalName == "logger" && (string)e.Attribute("writeTo") == "dbgview");
+                dbgRule?.SetAttributeValue("minlevel", cfg.DbgViewMinLevel);
             }
 
-            var userWpfSection2 = userSettings?.Element("Ixnemex.Concord.EE.Wpf.Properties.Settings");
-            if (userWpfSection2 != null)
+            var userWpfSection = userSettings?.Element("Ixnemex.Concord.EE.Wpf.Properties.Settings");
+            if (userWpfSection != null)
             {
-                SetString(userWpfSection2, "TreePanelWidth",  cfg.TreePanelWidth.ToString());
-                SetString(userWpfSection2, "UserCulture",     cfg.UserCulture);
-                SetString(userWpfSection2, "DefaultStamp",    cfg.DefaultStamp);
-                SetString(userWpfSection2, "LastDocsFolder",  cfg.LastDocsFolder);
-                SetString(userWpfSection2, "WebcamName",      cfg.WebcamName);
-                SetString(userWpfSection2, "TextFontSize",    cfg.TextFontSize.ToString());
-                SetString(userWpfSection2, "TextFontFamily",  cfg.TextFontFamily);
+                SetString(userWpfSection, "TreePanelWidth",  cfg.TreePanelWidth.ToString());
+                SetString(userWpfSection, "UserCulture",     cfg.UserCulture);
+                SetString(userWpfSection, "DefaultStamp",    cfg.DefaultStamp);
+                SetString(userWpfSection, "LastDocsFolder",  cfg.LastDocsFolder);
+                SetString(userWpfSection, "WebcamName",      cfg.WebcamName);
+                SetString(userWpfSection, "TextFontSize",    cfg.TextFontSize.ToString());
+                SetString(userWpfSection, "TextFontFamily",  cfg.TextFontFamily);
 
-                var certSetting = userWpfSection2.Elements("setting")
+                var certSetting = userWpfSection.Elements("setting")
                     .FirstOrDefault(e => (string)e.Attribute("name") == "DefaultCertificate");
                 if (certSetting != null)
                 {
