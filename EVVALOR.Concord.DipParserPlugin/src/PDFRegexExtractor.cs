@@ -86,7 +86,7 @@ namespace EVVALOR.Concord.DipParserPlugin
                     ParseResult t = new ParseResult()
                     {
                         Content = System.Configuration.ConfigurationManager.AppSettings[string.Format("Phrase{0}", i + 1)] ?? string.Empty,
-                        pageNum = (ushort)g.Page,
+                        pageNum = g.Page,
                         X = (float)Math.Round(g.X, 0),
                         Y = (float)Math.Round(g.Y, 0),
                         PageH = Settings.Default.YAxisFromPageBottom ? this.pagesHeight[g.Page - 1] : 0

@@ -174,8 +174,7 @@ namespace EVVALOR.Concord.DipParserPlugin
             // is mandatory? ms=1
             if (mandatoryRgx.IsMatch(rxDip))
             {
-                int isMandatory = Int32.Parse(mandatoryRgx.Match(rxDip).Groups[1].Value);
-                if (isMandatory == 1)
+                if (Int32.Parse(mandatoryRgx.Match(rxDip).Groups[1].Value) == 1)
                 {
                     pe.IsMandatory = true;
                 }
