@@ -71,30 +71,22 @@ namespace Ixnemex.Concord.EE.IExtensions
 
         public void SaveDocument()
         {
-            var eventt = this.OnSaveDocument;
-            if (eventt != null)
-                eventt(this, EventArgs.Empty);
+            OnSaveDocument?.Invoke(this, EventArgs.Empty);
         }
 
         public void CloseDocument(bool forcedClose)
         {
-            var eventt = this.OnCloseDocument;
-            if (eventt != null)
-                eventt(this, new CloseDocumetEventArgs(forcedClose));
+            OnCloseDocument?.Invoke(this, new CloseDocumetEventArgs(forcedClose));
         }
 
         public void OpenDocument(string pdfPath)
         {
-            var eventt = this.OnOpenDocument;
-            if (eventt != null)
-                eventt(this, new OpenDocumentEventArgs(pdfPath));
+            OnOpenDocument?.Invoke(this, new OpenDocumentEventArgs(pdfPath));
         }
 
         public void MinimizeMainWindow()
         {
-            var eventt = this.OnMinimizeWindow;
-            if (eventt != null)
-                eventt(this, EventArgs.Empty);
+            OnMinimizeWindow?.Invoke(this, EventArgs.Empty);
         }
 
         #endregion
