@@ -8,7 +8,7 @@ namespace PDFPrinterBridge
 {
     internal class NamedPipeManager<T> : IDisposable
     {
-        readonly object _namedPiperServerThreadLock = new object();
+        readonly object _namedPipeServerThreadLock = new object();
         readonly string PipeName;
         private NamedPipeServerStream _namedPipeServerStream;
         private Action<T> _customCallback;
@@ -79,7 +79,7 @@ namespace PDFPrinterBridge
             {
                 _namedPipeServerStream.EndWaitForConnection(iAsyncResult);
 
-                lock (_namedPiperServerThreadLock)
+                lock (_namedPipeServerThreadLock)
                 {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
                     var argsObject = xmlSerializer.Deserialize(_namedPipeServerStream);

@@ -13,7 +13,7 @@ namespace PDFPrinterBridge
     static class Program
     {
         private static readonly Logger logger = LogManager.GetLogger("PDFPrinterBridge");
-        private static readonly Logger logger2 = LogManager.GetLogger("PDFPrinterBridge2");
+        private static readonly Logger secondInstanceLogger = LogManager.GetLogger("PDFPrinterBridge2");
         private const string mutexName = "AB296E83-FE20-41D5-8C01-530FD5D092C2";
         private static Mutex _mutexApplication = null;
         private static NamedPipeManager<string[]> _namedPipeManager = new NamedPipeManager<string[]>();
@@ -81,7 +81,7 @@ namespace PDFPrinterBridge
             {
                 if (args.Any())
                 {
-                    logger2.Debug("Second instance, sending command args to the first instance.");
+                    secondInstanceLogger.Debug("Second instance, sending command args to the first instance.");
 
                     try
                     {
@@ -89,12 +89,12 @@ namespace PDFPrinterBridge
                     }
                     catch (Exception ex)
                     {
-                        logger2.Error(ex);
+                        secondInstanceLogger.Error(ex);
                     }
                 }
                 else
                 {
-                    logger2.Info("Second instance call without parametes");
+                    secondInstanceLogger.Info("Second instance call without parametes");
                 }
             }
         }
