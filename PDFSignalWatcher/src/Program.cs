@@ -27,7 +27,7 @@ namespace PDFSignalWatcher
                 {
                     if (!mutex.WaitOne(TimeSpan.FromSeconds(2), false))
                     {
-                        logger.Info($"Failed to obtain the Mutex (another instance is running?)");
+                        logger.Info("Failed to obtain the Mutex (another instance is running?)");
                         return;
                     }
 

@@ -56,25 +56,25 @@ namespace PDFSignalWatcher
             };
 
             _trayIcon.ContextMenu = new ContextMenu(new MenuItem[] {
-                new MenuItem($"About", ( s, e ) =>
+                new MenuItem("About", ( s, e ) =>
                 {
                     logger.Debug("'About' menu item clicked");
                     _trayIcon.ShowBalloonTip( 3000, "PDF Signal Watcher", $"Active bridge between PDF printer and {Settings.Default.Brand} PDF signing system", ToolTipIcon.Info );
                 }),
-                new MenuItem($"Restart", ( s, e ) =>
+                new MenuItem("Restart", ( s, e ) =>
                 {
                     logger.Debug("'Restart' menu item clicked");
                     Application.Restart();
                     Shutdown();
                 }),
                 new MenuItem("-"),
-                new MenuItem($"Exit", ( s, e ) =>
+                new MenuItem("Exit", ( s, e ) =>
                 {
                     logger.Debug("'Exit' menu item clicked");
 
                     var dr = MessageBox.Show( $"Exiting this utility will terminate the linkage between printing PDF files and " +
                         $"launching them with {Settings.Default.Brand} PDF signing system\n\n" +
-                        $"Are you sure you want to exit?", 
+                        "Are you sure you want to exit?", 
                         "PDF Signal Watcher", 
                         MessageBoxButtons.YesNo, 
                         MessageBoxIcon.Warning );
@@ -236,7 +236,7 @@ namespace PDFSignalWatcher
             }
             catch ( Exception ex )
             {
-                logger.Error( ex, "Exceotion occurred during 'GetDocuPrintOutputPath()'" );
+                logger.Error( ex, $"Exception occurred during '{nameof(GetPrintedPdfOutputPath)}()'" );
                 return null;
             }
         }
