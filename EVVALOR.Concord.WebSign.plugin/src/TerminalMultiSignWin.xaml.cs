@@ -127,10 +127,7 @@ namespace EVVALOR.Concord.WebSign.plugin
                 throw new ApplicationException(errorMsg);
             }
 
-            var tokenJson = response.Content;
-            string token = JsonConvert.DeserializeAnonymousType(tokenJson, new { access_token = "" }).access_token;
-
-            return token;
+            return JsonConvert.DeserializeAnonymousType(response.Content, new { access_token = "" }).access_token;
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
@@ -201,13 +198,12 @@ namespace EVVALOR.Concord.WebSign.plugin
                         if (response.IsSuccessful)
                         {
                             var requestTerminalParams = new RestRequest($"api/DocFile/SendToMultiSignersPassiveTerminal/{docGuid}", Method.Post);
-                            var terminalsParmsList = ConvertTerminalsParamsToWebSignJson();
-                            var tp = terminalsParmsList.ToList();
+                            var terminalParams = ConvertTerminalsParamsToWebSignJson().ToList();
                             if (Properties.Settings.Default.LogJsonElements)
                             {
-                                logger.Info(JsonConvert.SerializeObject(tp));
+                                logger.Info(JsonConvert.SerializeObject(terminalParams));
                             }
-                            requestTerminalParams.AddJsonBody(tp);
+                            requestTerminalParams.AddJsonBody(terminalParams);
                             response = restClient.ExecuteAuthorizedRequest(requestTerminalParams, RequestWebSignToken);
 
                             if (response.IsSuccessful)
@@ -295,7 +291,7 @@ namespace EVVALOR.Concord.WebSign.plugin
             return true;
         }
 
-        private IEnumerable<SigPosition> ConvertSignaturesToWebSignJson1(IList<Ixnemex.Concord.EE.IExtensions.SignatureInfo> signaturesInfo)
+        private IEnumerable<SigPosition> ConvertSignaturesToWebSignJsonBySignerOrder(IList<Ixnemex.Concord.EE.IExtensions.SignatureInfo> signaturesInfo)
         {
             logger.Trace($"=> '{nameof(ConvertSignaturesToWebSignJson)}()'");
             logger.Trace(() => "signaturesInfo count: " + signaturesInfo?.Count());
@@ -373,7 +369,7 @@ namespace EVVALOR.Concord.WebSign.plugin
         {
             try
             {
-                System.Net.Mail.MailAddress m = new System.Net.Mail.MailAddress(candidate);
+                new System.Net.Mail.MailAddress(candidate);
                 return true;
             }
             catch (FormatException)

@@ -133,8 +133,7 @@ namespace EVVALOR.Concord.WebSign.plugin
                 throw new ApplicationException(errMsg);
             }
 
-            var obj = JsonConvert.DeserializeAnonymousType(response.Content, new { access_token = "" });
-            return obj.access_token;
+            return JsonConvert.DeserializeAnonymousType(response.Content, new { access_token = "" }).access_token;
 
         }
 
@@ -233,7 +232,7 @@ namespace EVVALOR.Concord.WebSign.plugin
                             $"api/DocFile/SendParallelNotifications/{docguid}" : $"api/DocFile/SendSequentialNotifications/{docguid}",
                             Method.Post);
 
-                        var sndrsList = SignerControls.Where(sc => sc.IncludeSigner).Select((SignerControl sc) => new MSNotification()
+                        var notifications = SignerControls.Where(sc => sc.IncludeSigner).Select((SignerControl sc) => new MSNotification()
                         {
                             Name = sc.SignerName,
                             Email = sc.Email,
@@ -241,7 +240,7 @@ namespace EVVALOR.Concord.WebSign.plugin
                             GroupNumber = sc.Order
                         }).ToList();
 
-                        request.AddJsonBody(sndrsList);
+                        request.AddJsonBody(notifications);
                         response = client.ExecuteAuthorizedRequest(request, RequestWebSignToken);
 
                         if (response.IsSuccessful)
